@@ -24,7 +24,7 @@ var artifacts = runObject.AddComponent<RunArtifactManager>();
 foreach (var name in args) {
     var artifact = ArtifactCatalog.FindArtifactDef(name);
     if (artifact) {
-        artifacts.SetArtifactEnabledServer(artifact);
+        artifacts.SetArtifactEnabledServer(artifact, true);
     }
 }
 runObject.AddComponent<Run>().seed = 13;
@@ -112,12 +112,16 @@ while ((line = Console.ReadLine()) != null) {
         case "hud":
             var numbers = spriteBar.spriteAsNumberManager;
             var label = numbers.GetComponentsInChildren<TextMeshProUGUI>().FirstOrDefault();
-            Console.WriteLine($"sprite bar: {Bar(spriteBar)}  " + (numbers.visible ? "digits " + numbers.digits : "label " + label?.text));
+            Console.WriteLine($"sprite bar: {Bar(spriteBar)}  " + (numbers.visible ? "digits " + numbers.digits + " " : "") + "label " + label?.text);
             Console.WriteLine($"text bar: {Bar(textBar)}  text {textBar.currentHealthText.text} / {textBar.fullHealthText.text}");
             Console.WriteLine($"money alpha: {hud.moneyText.GetComponent<CanvasGroup>()?.alpha ?? 1f}");
             break;
         case "artifact":
             var greed = ArtifactCatalog.FindArtifactDef("ArtifactOfGreed");
+            if (words.Contains("off")) {
+                artifacts.SetArtifactEnabledServer(greed, false);
+                break;
+            }
             var code = ArtifactCodeAPI.codes[greed];
             Console.WriteLine(Language.GetString(greed.nameToken) + "\n" + Language.GetString(greed.descriptionToken));
             Console.WriteLine($"code: {Row(code.topRow)} / {Row(code.middleRow)} / {Row(code.bottomRow)}");
@@ -127,7 +131,7 @@ while ((line = Console.ReadLine()) != null) {
             Spawn();
             break;
         default:
-            Console.WriteLine("команды: damage N [nonlethal] [blood], heal N [regen] [onkill], noheal, gold N, wait S, stage, bazaar, move X Z, key D, shop, hud, artifact, respawn");
+            Console.WriteLine("команды: damage N [nonlethal] [blood], heal N [regen] [onkill], noheal, gold N, wait S, stage, bazaar, move X Z, key D, shop, hud, artifact [off], respawn");
             continue;
     }
     Frame();

@@ -157,7 +157,7 @@ namespace RoR2Greed {
                 }
             }
             texture.Apply();
-            return Sprite.Create(texture, new Rect(0, 0, 128, 128), center);
+            return Sprite.Create(texture, new Rect(0, 0, 128, 128), new Vector2(0.5f, 0.5f));
         }
     }
 

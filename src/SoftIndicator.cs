@@ -118,6 +118,9 @@ namespace RoR2Greed {
 
         static bool Prefix(SpriteAsNumberManager __instance) {
             if (!GoldHud.ShownGold.TryGetValue(__instance, out var money)) {
+                if (Labels.TryGetValue(__instance, out var label) && label) {
+                    label.text = "";
+                }
                 return true;
             }
             __instance.TrySetup();

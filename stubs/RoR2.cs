@@ -49,7 +49,7 @@ namespace RoR2 {
         readonly HashSet<ArtifactDef> enabled = new HashSet<ArtifactDef>();
         void Awake() => instance = this;
         public bool IsArtifactEnabled(ArtifactDef artifactDef) => enabled.Contains(artifactDef);
-        public void SetArtifactEnabledServer(ArtifactDef artifactDef) => enabled.Add(artifactDef);
+        public void SetArtifactEnabledServer(ArtifactDef artifactDef, bool newEnabled) => _ = newEnabled ? enabled.Add(artifactDef) : enabled.Remove(artifactDef);
     }
 
     public class Run : MonoBehaviour {

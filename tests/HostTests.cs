@@ -91,9 +91,10 @@ namespace RoR2Greed.Tests {
             Assert.Contains("sprite bar: fill 0.88  colour (1.00, 0.78, 0.16)  label $$$ 88 $$$", output);
             Assert.Contains("text bar: fill 0.88  colour (1.00, 0.78, 0.16)  text $$$ 88 $$$ / ", output);
             Assert.Contains("money alpha: 0", output);
+            Assert.EndsWith("digits 100/100 label ", Host("damage 25;hud;artifact off;hud;hud").Last(l => l.StartsWith("sprite bar")));
 
             output = Host("damage 25;hud", greed: false);
-            Assert.Contains("sprite bar: fill 0.75  colour (0.35, 0.85, 0.25)  digits 75/100", output);
+            Assert.Contains("sprite bar: fill 0.75  colour (0.35, 0.85, 0.25)  digits 75/100 label ", output);
             Assert.Contains("text bar: fill 0.75  colour (0.35, 0.85, 0.25)  text 75 / 100", output);
             Assert.Contains("money alpha: 1", output);
         }
