@@ -33,8 +33,8 @@ namespace RoR2Greed {
                 return;
             }
             __instance.Networkhealth = __state;
-            var healImmune = damageInfo.attacker && damageInfo.attacker.GetComponent<ShrineBloodBehavior>();
-            if (healthAfter > 1f && healthAfter < StandIn && !healImmune) {
+            var fromBloodShrine = damageInfo.attacker && damageInfo.attacker.GetComponent<ShrineBloodBehavior>();
+            if (healthAfter > 1f && healthAfter < StandIn && !fromBloodShrine) {
                 var nonLethal = (ulong)(damageInfo.damageType & DamageType.NonLethal) != 0;
                 Plugin.Charge(__instance, StandIn - healthAfter, nonLethal);
             }
