@@ -117,7 +117,7 @@ namespace RoR2Greed {
         }
 
         static IEnumerator PayOut(WheelView wheel, CharacterMaster master, Prize prize, uint bet) {
-            yield return new WaitForSeconds(4f);
+            yield return new WaitForSeconds(WheelView.SpinTime);
             wheelBusy = false;
             Spinning.Remove(master);
             if (!master) {

@@ -7,7 +7,7 @@ namespace RoR2Greed {
     // колесо рулетки у ног торговца: диск с подписями призов, указатель и строка состояния
     class WheelView : MonoBehaviour {
         const float Radius = 2f;
-        const float SpinTime = 4f;
+        public const float SpinTime = 4f;
         const float ResultTime = 3f;
         const int Turns = 5;
         static readonly int[] Percents = { 10, 25, 50, 100 };
